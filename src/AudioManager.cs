@@ -65,10 +65,9 @@ public sealed class AudioManager : MonoBehaviour
 
     private void Start()
     {
-        // Forces global listener state back on, since sound stays silent while it is paused or at
-        // volume 0.
+        // Forces the listener back on, since sound stays silent while it is paused. Its volume is
+        // the saved master volume, which AudioSettingsController already set in Awake.
         AudioListener.pause = false;
-        AudioListener.volume = 1f;
 
         AudioListener listener = FindFirstObjectByType<AudioListener>();
         if (listener != null)
@@ -95,7 +94,7 @@ public sealed class AudioManager : MonoBehaviour
             effectsSource.mute = false;
             effectsSource.volume = effectsVolume;
         }
-        Debug.Log("AudioManager started: listener unpaused, master volume 1, music playing.", this);
+        Debug.Log("AudioManager started: listener unpaused, music playing.", this);
     }
 
     private void OnApplicationFocus(bool hasFocus)

@@ -21,6 +21,7 @@ public sealed class GameManager : MonoBehaviour
     [SerializeField] private CoverZone[] coverZones;
     [SerializeField] private BeaconController[] beacons;
     [SerializeField] private GameplayChallengeController routeDirector;
+    [SerializeField] private PulseHazard[] pulseHazards;
 
     [Header("Match")]
     [SerializeField, Min(1f)] private float matchDuration = 180f;
@@ -461,6 +462,17 @@ public sealed class GameManager : MonoBehaviour
         if (routeDirector != null)
         {
             routeDirector.SetRunning(isRunning);
+        }
+
+        if (pulseHazards != null)
+        {
+            for (int index = 0; index < pulseHazards.Length; index++)
+            {
+                if (pulseHazards[index] != null)
+                {
+                    pulseHazards[index].SetRunning(isRunning);
+                }
+            }
         }
     }
 
