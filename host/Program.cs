@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -18,17 +19,24 @@ public static class Program
         ["space"] = Key.Space, ["escape"] = Key.Escape
     };
 
+    private static readonly Type[] Drawn =
+    {
+        typeof(Text), typeof(TextMesh), typeof(Image), typeof(Slider), typeof(Button), typeof(CanvasGroup),
+        typeof(SpriteRenderer), typeof(Light2D), typeof(ParticleSystem)
+    };
+
     public static int Main()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Console.OutputEncoding = new UTF8Encoding(false);
         Engine.RegisterScene(MainScene.Name, MainScene.Build);
         Engine.LoadScene(MainScene.Name);
+        // Input reaches a window only once it shows its first frame, after every Start has run.
+        Engine.Frame();
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
         {
-            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length > 0 && !Run(words))
+            if (!Run(line))
             {
                 Console.Error.WriteLine("host: cannot do \"" + line.Trim() + "\"");
             }
@@ -43,40 +51,39 @@ public static class Program
         return 0;
     }
 
-    private static bool Run(string[] words)
+    // One command line; false when it can't be done. Blank lines do nothing.
+    public static bool Run(string line)
     {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return true;
+        }
+
+        var keys = new List<Key>();
+        for (int i = 1; i < words.Length && Keys.TryGetValue(words[i], out Key key); i++)
+        {
+            keys.Add(key);
+        }
+
         switch (words[0])
         {
             case "wait" when words.Length == 2 && TryNumber(words[1], out float seconds):
                 Engine.Run(seconds);
                 return true;
-            case "hold":
-            case "release":
-            case "press":
-                var keys = new List<Key>();
-                for (int i = 1; i < words.Length; i++)
-                {
-                    if (!Keys.TryGetValue(words[i], out Key key))
-                    {
-                        return false;
-                    }
-
-                    keys.Add(key);
-                }
-
-                if (words[0] == "release" && keys.Count == 0)
-                {
-                    keys.AddRange(Keys.Values);
-                }
-
-                keys.ForEach(key => Engine.SetKey(key, words[0] != "release"));
+            case "hold" when keys.Count > 0 && keys.Count == words.Length - 1:
+            case "press" when keys.Count > 0 && keys.Count == words.Length - 1:
+                keys.ForEach(held => Engine.SetKey(held, true));
                 if (words[0] == "press")
                 {
                     Engine.Frame();
-                    keys.ForEach(key => Engine.SetKey(key, false));
+                    keys.ForEach(held => Engine.SetKey(held, false));
                 }
 
-                return keys.Count > 0;
+                return true;
+            case "release" when keys.Count == words.Length - 1:
+                (keys.Count > 0 ? keys : new List<Key>(Keys.Values)).ForEach(held => Engine.SetKey(held, false));
+                return true;
             case "click" when words.Length <= 2:
                 GameObject target = words.Length == 2 ? Find<Button>(words[1]) : null;
                 if (words.Length == 2 && target == null)
@@ -84,40 +91,22 @@ public static class Program
                     return false;
                 }
 
+                // On empty screen Engine.Click reaches nothing; the left button counts as pressed either way.
                 Engine.PointAt(target);
-                if (target != null)
-                {
-                    Engine.Click();
-                }
-
+                Engine.Click();
                 Engine.SetMouseButton(true);
                 Engine.Frame();
                 Engine.SetMouseButton(false);
                 return true;
-            case "slide" when words.Length == 3 && TryNumber(words[2], out float value):
-                GameObject slider = Find<Slider>(words[1]);
-                if (slider == null)
-                {
-                    return false;
-                }
-
-                slider.GetComponent<Slider>().value = value;
+            case "slide" when words.Length == 3 && Find<Slider>(words[1]) != null && TryNumber(words[2], out float value):
+                Find<Slider>(words[1]).GetComponent<Slider>().value = value;
                 Engine.Frame();
                 return true;
             case "show" when words.Length == 1:
-                foreach ((GameObject shown, string path) in Active())
+                foreach ((GameObject shown, string path) in Active(true))
                 {
-                    var parts = new List<string>();
-                    foreach (Component component in shown.GetComponents<Component>())
-                    {
-                        string part = Describe(component);
-                        if (part != null)
-                        {
-                            parts.Add(part);
-                        }
-                    }
-
-                    if (parts.Count > 0)
+                    string[] parts = Drawn.Select(type => Describe(shown.GetComponent(type))).Where(part => part != null).ToArray();
+                    if (parts.Length > 0)
                     {
                         Console.WriteLine(path + ": " + string.Join(", ", parts));
                     }
@@ -167,46 +156,30 @@ public static class Program
         }
     }
 
-    // Every object active in the hierarchy, parents first, with its path.
-    private static IEnumerable<(GameObject, string)> Active()
+    // Every object active in the hierarchy, parents first, with its path; when drawn, none under a canvas group at
+    // alpha 0, since those draw nothing.
+    private static List<(GameObject, string)> Active(bool drawn)
     {
-        foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
-        {
-            foreach ((GameObject, string) item in Active(root.transform, root.name))
-            {
-                yield return item;
-            }
-        }
+        var found = new List<(GameObject, string)>();
+        Array.ForEach(SceneManager.GetActiveScene().GetRootGameObjects(), root => Collect(root.transform, root.name, drawn, found));
+        return found;
     }
 
-    private static IEnumerable<(GameObject, string)> Active(Transform transform, string path)
+    private static void Collect(Transform transform, string path, bool drawn, List<(GameObject, string)> found)
     {
         if (!transform.gameObject.activeInHierarchy)
         {
-            yield break;
+            return;
         }
 
-        yield return (transform.gameObject, path);
-        for (int i = 0; i < transform.childCount; i++)
+        found.Add((transform.gameObject, path));
+        CanvasGroup group = transform.GetComponent<CanvasGroup>();
+        for (int i = 0; i < transform.childCount && !(drawn && group != null && group.enabled && group.alpha <= 0f); i++)
         {
-            Transform child = transform.GetChild(i);
-            foreach ((GameObject, string) item in Active(child, path + "/" + child.name))
-            {
-                yield return item;
-            }
+            Collect(transform.GetChild(i), path + "/" + transform.GetChild(i).name, drawn, found);
         }
     }
 
-    private static GameObject Find<T>(string name)
-    {
-        foreach ((GameObject candidate, string _) in Active())
-        {
-            if (candidate.name == name && candidate.GetComponent<T>() != null)
-            {
-                return candidate;
-            }
-        }
-
-        return null;
-    }
+    private static GameObject Find<T>(string name) =>
+        Active(false).Find(item => item.Item1.name == name && item.Item1.GetComponent<T>() != null).Item1;
 }

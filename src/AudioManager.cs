@@ -83,7 +83,7 @@ public sealed class AudioManager : MonoBehaviour
         {
             musicSource.enabled = true;
             musicSource.mute = false;
-            musicSource.volume = musicVolume;
+            // The volume is left as AudioSettingsController set it from the saved music volume.
             musicSource.loop = true;
             // Avoids restarting music that Awake already started.
             if (!musicSource.isPlaying) musicSource.Play();

@@ -146,8 +146,6 @@ public sealed class FlameVisualFeedback : MonoBehaviour
     {
         if (flameMeter != null)
         {
-            flameMeter.ValueChanged += HandleFlameValueChanged;
-            flameMeter.GrowthStageChanged += HandleGrowthStageChanged;
             baseLightIntensity = flameLight != null ? flameLight.intensity : baseLightIntensity;
         }
 
@@ -801,30 +799,8 @@ public sealed class FlameVisualFeedback : MonoBehaviour
         EmitSparks(pickupSparkCount, true, fuel, windActive, sheltered);
     }
 
-    private void HandleFlameValueChanged(float current, float maximum)
-    {
-        if (flameLight != null)
-        {
-            baseLightIntensity = flameLight.intensity;
-        }
-    }
-
-    private void HandleGrowthStageChanged(FlameMeter.GrowthStage stage)
-    {
-        if (flameLight != null)
-        {
-            baseLightIntensity = flameLight.intensity;
-        }
-    }
-
     private void OnDisable()
     {
-        if (flameMeter != null)
-        {
-            flameMeter.ValueChanged -= HandleFlameValueChanged;
-            flameMeter.GrowthStageChanged -= HandleGrowthStageChanged;
-        }
-
         foreach (FuelPickup pickup in subscribedPickups)
         {
             if (pickup != null)
