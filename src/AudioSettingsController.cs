@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Owns the three volume settings: loads them on Awake, applies them to the listed sources and the
-/// global listener, and persists each slider change when rememberSettings is on.
+/// Owns the three volume settings: loads them when enabled, applies them to the listed sources and
+/// the global listener, and persists each slider change when rememberSettings is on.
 /// </summary>
 [DisallowMultipleComponent]
 public sealed class AudioSettingsController : MonoBehaviour
@@ -36,10 +36,11 @@ public sealed class AudioSettingsController : MonoBehaviour
     private float sfxVolume;
     private float musicVolume;
 
-    private void Awake()
+    private void OnEnable()
     {
         // Volumes must be loaded before the sliders are set and before Start plays music, so music
-        // begins at the saved level.
+        // begins at the saved level. They are loaded again at every showing, so that a panel shows
+        // what another settings panel has changed since.
         masterVolume = LoadVolume(MasterPreferenceKey, defaultMasterVolume);
         sfxVolume = LoadVolume(SfxPreferenceKey, defaultSfxVolume);
         musicVolume = LoadVolume(MusicPreferenceKey, defaultMusicVolume);
@@ -67,7 +68,7 @@ public sealed class AudioSettingsController : MonoBehaviour
 
     private void Start()
     {
-        // Music is started here rather than in Awake, after volumes were applied. Sources already
+        // Music is started here rather than in OnEnable, after volumes were applied. Sources already
         // playing are left alone.
         if (musicSources == null)
         {

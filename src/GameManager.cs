@@ -197,10 +197,10 @@ public sealed class GameManager : MonoBehaviour
             endingFlowController.Hide();
         }
 
-        // The spread is measured from the player's current position, because ResetGameplayObjects
-        // runs after it.
-        RandomizeFuelPickupPositions();
+        // ResetGameplayObjects runs first, so the spread is measured from the player's spawn, where
+        // the round starts.
         ResetGameplayObjects();
+        RandomizeFuelPickupPositions();
 
         _remainingTime = matchDuration;
         // The first sparks arrive 25–35 s into the round. Later ones come every 35–45 s.
