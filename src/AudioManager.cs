@@ -66,7 +66,7 @@ public sealed class AudioManager : MonoBehaviour
     private void Start()
     {
         // Forces the listener back on, since sound stays silent while it is paused. Its volume is
-        // the saved master volume, which AudioSettingsController already set in Awake.
+        // the saved master volume, which AudioSettingsController has already set.
         AudioListener.pause = false;
 
         AudioListener listener = FindFirstObjectByType<AudioListener>();

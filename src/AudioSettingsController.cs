@@ -68,8 +68,8 @@ public sealed class AudioSettingsController : MonoBehaviour
 
     private void Start()
     {
-        // Music is started here rather than in OnEnable, after volumes were applied. Sources already
-        // playing are left alone.
+        // Music is started here rather than in OnEnable, after volumes were applied. Sources
+        // already playing are left alone.
         if (musicSources == null)
         {
             return;

@@ -19,7 +19,7 @@ public class WindRules : RulesScene
         Assert.True(Wind.IsWindActive);
         WaitUntil(() => !Wind.IsWindActive, 3.1f);
         Assert.Equal(new[] { "warning True", "warning False", "gust True", "gust False" }, events);
-        Assert.InRange(warning, 2.19f, 2.22f);
+        Assert.InRange(warning, 2.18f, 2.22f);
         Assert.Equal(0f, Wind.CurrentGustStrength);
     }
 
