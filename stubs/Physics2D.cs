@@ -60,7 +60,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
         public GameObject gameObject => collider?.gameObject;
         public Transform transform => collider?.transform;
     }

@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
-        public void RemoveAllListeners() => listeners.Clear();
-
         // A copy, so a listener may add or remove listeners while the event runs.
         public void Invoke()
         {
@@ -34,8 +32,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
 
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
-        public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke(T0 arg0)
         {
@@ -185,23 +181,9 @@ namespace UnityEngine.UI
         {
         }
 
-        private float minimum;
-        private float maximum = 1f;
         private float current;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-
-        public float minValue
-        {
-            get => minimum;
-            set { minimum = value; Set(current, true); }
-        }
-
-        public float maxValue
-        {
-            get => maximum;
-            set { maximum = value; Set(current, true); }
-        }
 
         public float value
         {
@@ -213,7 +195,7 @@ namespace UnityEngine.UI
 
         private void Set(float input, bool notify)
         {
-            float clamped = Mathf.Clamp(input, minimum, maximum);
+            float clamped = Mathf.Clamp01(input);
             if (clamped == current)
             {
                 return;
