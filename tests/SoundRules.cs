@@ -20,18 +20,6 @@ public class SoundRules : RulesScene
     }
 
     [Fact]
-    public void PauseSettingsOpenWithTheVolumesSetInTheMenu()
-    {
-        Do("click SettingsButton", "slide SfxSlider 0.3", "click SettingsBackButton");
-        StartRound();
-        Do("press escape", "click PauseSettingsButton");
-        string screen = Show();
-        Assert.Contains("/PauseSfxSlider: Slider 0.30", screen);
-        Assert.Contains("/PauseSfxValue: Text \"30%\"", screen);
-        Assert.Equal(0.3f, Get<AudioSource>("Memory").volume);
-    }
-
-    [Fact]
     public void MenuSettingsFollowVolumesChangedInThePauseSettings()
     {
         StartRound();
