@@ -151,11 +151,9 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
 
-        public bool enabled => actions.Exists(a => a.enabled);
-
-        public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
+        public InputAction AddAction(string name, InputActionType type = InputActionType.Value)
         {
-            var action = new InputAction(name, type, binding);
+            var action = new InputAction(name, type);
             actions.Add(action);
             return action;
         }
@@ -181,14 +179,10 @@ namespace UnityEngine.InputSystem
         private readonly List<Key> keys = new List<Key>();
         private readonly List<Composite> composites = new List<Composite>();
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
+        public InputAction(string name = null, InputActionType type = InputActionType.Value)
         {
             this.name = name;
             this.type = type;
-            if (binding != null)
-            {
-                AddBinding(binding);
-            }
         }
 
         public string name { get; }
