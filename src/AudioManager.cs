@@ -142,7 +142,7 @@ public sealed class AudioManager : MonoBehaviour
             float localBar = t - bar * 8f;
             // Each chord rises over its first 0.75 s and falls over its last 0.35 s of the 8 s
             // bar, so chord changes don't click.
-            float envelope = Mathf.SmoothStep(0f, 0.75f, localBar) * (1f - Mathf.SmoothStep(7.65f, 8f, localBar));
+            float envelope = Mathf.SmoothStep(0f, 1f, localBar / 0.75f) * (1f - Mathf.SmoothStep(0f, 1f, (localBar - 7.65f) / 0.35f));
             float pad = 0f;
             for (int voice = 0; voice < 4; voice++)
             {
@@ -164,7 +164,7 @@ public sealed class AudioManager : MonoBehaviour
             float arpSample = (Mathf.Sin(arpPhase) + Mathf.Sin(arpPhase * 2.01f) * 0.24f) * arpEnv;
             // Fades the whole clip in and out over 0.22 s at each end, so the loop wraps at
             // silence without a click even though the sub bass has no per-bar envelope.
-            float loopFade = Mathf.SmoothStep(0f, 0.22f, t) * (1f - Mathf.SmoothStep(31.78f, 32f, t));
+            float loopFade = Mathf.SmoothStep(0f, 1f, t / 0.22f) * (1f - Mathf.SmoothStep(0f, 1f, (t - 31.78f) / 0.22f));
             // Peak mix stays well under 1, so this loop needs no clamp. The pad peaks at 4 × 0.82
             // × 0.026 ≈ 0.085, the sub at 0.8 × 0.016 ≈ 0.013 and the arpeggio at 1.24 × 0.048 ≈
             // 0.060, about 0.16 in total.

@@ -29,4 +29,17 @@ public class SoundRules : RulesScene
         Do("slide MasterSlider 0.5");
         Assert.Equal(0.2f, Get<AudioSource>("AudioManager").volume);
     }
+
+    [Fact]
+    public void MusicLoopPeaksUnderOneAndBeginsAndEndsAtSilence()
+    {
+        AudioClip clip = Field<AudioSource>(Get<AudioManager>("AudioManager"), "musicSource").clip;
+        float[] data = new float[clip.samples];
+        clip.GetData(data, 0);
+        float peak = 0f;
+        foreach (float sample in data) peak = Mathf.Max(peak, Mathf.Abs(sample));
+        Assert.InRange(peak, 0.05f, 1f);
+        Assert.Equal(0f, data[0], 3);
+        Assert.Equal(0f, data[data.Length - 1], 3);
+    }
 }
