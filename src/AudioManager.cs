@@ -287,7 +287,8 @@ public sealed class AudioManager : MonoBehaviour
 
     private void OnValidate()
     {
-        // Only the fields change here; the sources take these values in Awake and Start.
+        // Only the fields change here; the sources take these values in Awake, and Start sets the
+        // effects source again.
         musicVolume = Mathf.Clamp01(musicVolume);
         effectsVolume = Mathf.Clamp01(effectsVolume);
     }

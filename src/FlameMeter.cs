@@ -16,7 +16,6 @@ public sealed class FlameMeter : MonoBehaviour
 
     [Header("Fuel")]
     [SerializeField, Min(1f)] private float maximumFuel = 100f;
-    [SerializeField, Min(0f)] private float startingFuel = 100f;
 
     [Header("Burn rates")]
     [SerializeField, Min(0f)] private float burnPerSecond = 0.45f;
@@ -28,12 +27,10 @@ public sealed class FlameMeter : MonoBehaviour
     private PlayerController playerController;
     private WindController windController;
     private bool isRunning;
-    private bool depletedRaised;
     private int successfulRefuels;
 
     public event System.Action<float, float> ValueChanged;
     public event System.Action FlameDepleted;
-    public event System.Action<GrowthStage> GrowthStageChanged;
 
     public float Current { get; private set; }
     public float Maximum => maximumFuel;
@@ -76,10 +73,9 @@ public sealed class FlameMeter : MonoBehaviour
 
     public void ResetMeter()
     {
-        depletedRaised = false;
         successfulRefuels = 0;
-        SetGrowthStage(GrowthStage.Ember);
-        SetCurrent(Mathf.Min(startingFuel, maximumFuel));
+        CurrentGrowthStage = GrowthStage.Ember;
+        SetCurrent(maximumFuel);
     }
 
     public void AddFuel(float amount)
@@ -104,7 +100,7 @@ public sealed class FlameMeter : MonoBehaviour
         int stage = Mathf.Min(successfulRefuels / refuelsPerStage, (int)GrowthStage.LastFlame);
         if (stage > (int)CurrentGrowthStage)
         {
-            SetGrowthStage((GrowthStage)stage);
+            CurrentGrowthStage = (GrowthStage)stage;
         }
     }
 
@@ -119,22 +115,11 @@ public sealed class FlameMeter : MonoBehaviour
         Current = clamped;
         ValueChanged?.Invoke(Current, maximumFuel);
 
-        // Raised once a round, and only while it runs, so a reset or a paused meter never ends it.
-        if (Current <= 0f && isRunning && !depletedRaised)
+        // Raised once per fall to 0, since an unchanged value returns above; GameManager ends
+        // only a running round on it.
+        if (Current <= 0f)
         {
-            depletedRaised = true;
             FlameDepleted?.Invoke();
         }
-    }
-
-    private void SetGrowthStage(GrowthStage stage)
-    {
-        if (CurrentGrowthStage == stage)
-        {
-            return;
-        }
-
-        CurrentGrowthStage = stage;
-        GrowthStageChanged?.Invoke(stage);
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -86,7 +85,7 @@ namespace UnityEngine
         {
             if (clip == null)
             {
-                Debug.LogError("PlayOneShot was called with a null AudioClip.");
+                Debug.LogError("PlayOneShot without a clip");
                 return;
             }
 
@@ -101,7 +100,7 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled)
             {
-                Debug.LogWarning("Can not play a disabled audio source");
+                Debug.LogWarning("Play on an inactive source: " + name);
                 return false;
             }
 

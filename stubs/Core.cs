@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public int GetInstanceID() => id;
 
-        public override string ToString() => name + " (" + GetType().Name + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => id;
 
@@ -32,7 +31,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
 
@@ -69,7 +67,6 @@ namespace UnityEngine
         public override string name { get => owner?.name; set { if (owner != null) owner.name = value; } }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
     }
@@ -118,7 +115,7 @@ namespace UnityEngine
             }
             if (!owner.activeInHierarchy || destroyed)
             {
-                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!", this);
+                Debug.LogError("StartCoroutine on an inactive object: " + name, this);
                 return null;
             }
             var co = new Coroutine { owner = this };
@@ -153,10 +150,6 @@ namespace UnityEngine
         internal bool dying;
 
         public Transform transform { get; private set; }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, Type.EmptyTypes)
         {
@@ -212,17 +205,14 @@ namespace UnityEngine
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (GetComponent(req.required) == null)
                 {
-                    if (needed != null && GetComponent(needed) == null)
-                    {
-                        AddComponent(needed);
-                    }
+                    AddComponent(req.required);
                 }
             }
             if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null)
             {
-                Debug.LogError("Can't add component '" + type.Name + "' to " + name + " because one already exists.");
+                Debug.LogError("Only one " + type.Name + " may be on " + name);
                 return null;
             }
             var c = (Component)Activator.CreateInstance(type);
@@ -301,31 +291,18 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-        public void SetParent(Transform newParent, bool worldPositionStays = true)
+        // Every caller passes worldPositionStays false, so the local values are kept as they are.
+        public void SetParent(Transform newParent, bool worldPositionStays)
         {
-            Vector3 pos = position;
-            Quaternion rot = rotation;
-            Vector3 scale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
             newParent?.children.Add(this);
-            if (worldPositionStays)
-            {
-                position = pos;
-                rotation = rot;
-                Vector3 ps = newParent != null ? newParent.lossyScale : Vector3.one;
-                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-            }
             if (wasActive != gameObject.activeInHierarchy)
             {
                 Engine.ActivationChanged(gameObject);
@@ -376,8 +353,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
         // Anchors are taken as meeting at the parent's pivot, so the anchored position is the local one.
         public Vector2 anchoredPosition
         {
@@ -385,7 +360,8 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
 
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        // The pivot is taken as the centre.
+        public Rect rect => new Rect(-0.5f * sizeDelta.x, -0.5f * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 
     public class ScriptableObject : Object
@@ -410,34 +386,27 @@ namespace UnityEngine
 
     public sealed class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) => this.header = header;
+        public HeaderAttribute(string header)
+        {
+        }
     }
 
     public sealed class MinAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public MinAttribute(float min) => this.min = min;
+        public MinAttribute(float min)
+        {
+        }
     }
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 
     public sealed class TextAreaAttribute : PropertyAttribute
     {
-        public TextAreaAttribute()
-        {
-        }
-
         public TextAreaAttribute(int minLines, int maxLines)
         {
         }
@@ -448,23 +417,14 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
+        public readonly Type required;
 
-        public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) =>
-            m_Type1 = requiredComponent2;
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-            : this(requiredComponent, requiredComponent2) => m_Type2 = requiredComponent3;
+        public RequireComponent(Type requiredComponent) => required = requiredComponent;
     }
 
     [AttributeUsage(AttributeTargets.Class)]

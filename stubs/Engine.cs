@@ -59,7 +59,7 @@ namespace UnityEngine
         {
             if (!HasScene(name))
             {
-                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
+                Debug.LogError("No scene named " + name);
                 return;
             }
             pendingScene = name;

@@ -11,7 +11,7 @@ namespace UnityEngine.InputSystem
 
     public enum InputActionType
     {
-        Value, Button, PassThrough
+        Value, Button
     }
 
     public class ButtonControl
@@ -182,11 +182,9 @@ namespace UnityEngine.InputSystem
         public InputAction(string name = null, InputActionType type = InputActionType.Value)
         {
             this.name = name;
-            this.type = type;
         }
 
         public string name { get; }
-        public InputActionType type { get; }
         public bool enabled { get; private set; }
 
         public void Enable() => enabled = true;
@@ -247,11 +245,6 @@ namespace UnityEngine.InputSystem
                 }
 
                 return (TValue)(object)best;
-            }
-
-            if (typeof(TValue) == typeof(float))
-            {
-                return (TValue)(object)(IsPressed() ? 1f : 0f);
             }
 
             throw new NotSupportedException("Input stand-in: ReadValue<" + typeof(TValue).Name + ">");
@@ -327,7 +320,7 @@ namespace UnityEngine
                 case "Vertical":
                     return Axis(k.wKey.isPressed || k.upArrowKey.isPressed, k.sKey.isPressed || k.downArrowKey.isPressed);
                 default:
-                    throw new ArgumentException("Input Axis " + axisName + " is not setup.");
+                    throw new ArgumentException("Input stand-in: no axis " + axisName);
             }
         }
 

@@ -6,22 +6,22 @@ namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace
     {
-        Local, World, Custom
+        Local
     }
 
     public enum ParticleSystemScalingMode
     {
-        Hierarchy, Local, Shape
+        Local
     }
 
     public enum ParticleSystemShapeType
     {
-        Sphere, Cone, Box, Circle
+        Box
     }
 
     public enum ParticleSystemRenderMode
     {
-        Billboard, Stretch
+        Stretch
     }
 
     public sealed class ParticleSystemRenderer : Renderer
@@ -50,7 +50,7 @@ namespace UnityEngine
         private MinMaxGradient startColor = Color.white;
         private MinMaxCurve gravityModifier = 0f;
         private bool shapeEnabled = true;
-        private ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
+        private ParticleSystemShapeType shapeType;
         private Vector3 shapeScale = Vector3.one;
         private bool emissionEnabled = true;
         private MinMaxCurve rateOverTime = 10f;
@@ -84,14 +84,6 @@ namespace UnityEngine
             Simulate();
             isPlaying = true;
         }
-
-        public void Stop()
-        {
-            Simulate();
-            isPlaying = false;
-        }
-
-        public void Emit(int count) => Emit(new EmitParams(), count);
 
         public void Emit(EmitParams emitParams, int count)
         {
@@ -160,49 +152,40 @@ namespace UnityEngine
             }
         }
 
+        // One value, or a range that each particle draws from.
         public struct MinMaxCurve
         {
-            private readonly bool twoConstants;
+            private readonly float low;
+            private readonly float high;
 
-            public MinMaxCurve(float constant)
+            public MinMaxCurve(float constant) : this(constant, constant)
             {
-                twoConstants = false;
-                constantMin = constant;
-                constantMax = constant;
             }
 
             public MinMaxCurve(float min, float max)
             {
-                twoConstants = true;
-                constantMin = min;
-                constantMax = max;
+                low = min;
+                high = max;
             }
 
-            public float constantMin { get; }
-            public float constantMax { get; }
-            public float constant => constantMax;
+            // A range reads as its middle.
+            public float constant => (low + high) * 0.5f;
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            internal float Sample() => twoConstants ? Random.Range(constantMin, constantMax) : constantMax;
+            internal float Sample() => Random.Range(low, high);
         }
 
         public struct MinMaxGradient
         {
+            // Nothing is drawn, so the colours are not kept.
             public MinMaxGradient(Color color)
             {
-                this.color = color;
-                gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
-                color = Color.white;
-                this.gradient = gradient;
             }
-
-            public Color color { get; }
-            public Gradient gradient { get; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }

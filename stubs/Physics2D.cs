@@ -26,11 +26,10 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
 
         public Rigidbody2D attachedRigidbody => owner?.GetComponentInParent<Rigidbody2D>();
 
-        internal Vector2 Center => transform.TransformPoint(offset);
+        internal Vector2 Center => transform.position;
 
         internal Vector2 Scale
         {
@@ -60,8 +59,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
-        public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
     }
 
     internal static class Physics2DWorld

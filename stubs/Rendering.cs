@@ -5,12 +5,7 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
         }
-
-        public int width { get; }
-        public int height { get; }
     }
 
     public sealed class Sprite : Object
@@ -19,14 +14,7 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public sealed class Shader : Object
@@ -42,15 +30,7 @@ namespace UnityEngine
     {
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-        }
-
-        public Shader shader { get; set; }
     }
 
     public enum SpriteMaskInteraction
@@ -76,7 +56,6 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
     }
 
     public struct GradientColorKey
@@ -105,13 +84,9 @@ namespace UnityEngine
 
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; set; } = new GradientColorKey[0];
-        public GradientAlphaKey[] alphaKeys { get; set; } = new GradientAlphaKey[0];
-
+        // Nothing is drawn, so the keys are not kept.
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
         }
     }
 }

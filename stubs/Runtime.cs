@@ -46,7 +46,6 @@ namespace UnityEngine
         private static void Write(string level, object message) =>
             Console.Error.WriteLine(level + (message?.ToString() ?? "Null").Replace("\r", "").Replace("\n", " | "));
 
-        public static void Log(object message) => Write("Log: ", message);
         public static void Log(object message, Object context) => Write("Log: ", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);

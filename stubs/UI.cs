@@ -31,8 +31,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in listeners.ToArray())
@@ -151,11 +149,6 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        public Text()
-        {
-            color = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        }
-
         public string text { get; set; } = "";
     }
 

@@ -10,12 +10,7 @@ using Xunit;
 // One test per job of the game, each through the host's Main scene and its commands.
 public class JobTests : SceneTest
 {
-    private static GameManager Manager => Get<GameManager>("GameManager");
-    private static FlameMeter Meter => Get<FlameMeter>("FlameMeter");
-    private static WindController Wind => Get<WindController>("WindController");
-    private static PlayerController Player => Get<PlayerController>("Player");
     private static Vector2 At => Object("Player").transform.position;
-    private static AudioSource Effects => Field<AudioSource>(Get<AudioManager>("AudioManager"), "effectsSource");
     private static string LastSound => Effects.LastOneShot.name;
     private static string Warning => Shown("HUD/WindWarning") ? Get<Text>("WindWarning/Text").text : "";
 
@@ -24,19 +19,6 @@ public class JobTests : SceneTest
     private static bool Shown(string name) => Object(name).activeInHierarchy;
 
     private static float Alpha(string name) => Get<Graphic>(name).color.a;
-
-    // Clicks Play and waits out the start flash (0.72 s).
-    private static void Play() => Do("click PlayButton", "wait 1");
-
-    // Runs the host's frames in small steps until the condition holds; fails after maxSeconds.
-    private static void WaitUntil(Func<bool> condition, float maxSeconds)
-    {
-        for (float waited = 0f; !condition(); waited += 0.05f)
-        {
-            Assert.True(waited < maxSeconds, "condition not met in " + maxSeconds + " s");
-            Do("wait 0.05");
-        }
-    }
 
     // The fuel pickups are placed at random each round; they are moved off the field where they could be touched.
     private static void ClearPickups()
@@ -110,7 +92,7 @@ public class JobTests : SceneTest
     [Fact]
     public void KeysMoveThePlayerAtFullSpeedAndSpaceProtectsAtReducedSpeed()
     {
-        Play();
+        StartRound();
         Vector2 start = At;
         Do("hold right", "wait 1", "release");
         Assert.InRange(At.x - start.x, 4.95f, 5.25f);
@@ -132,7 +114,7 @@ public class JobTests : SceneTest
     [Fact]
     public void FlameBurnsDownOnTheHudAndFasterInAnUnshelteredGust()
     {
-        Play();
+        StartRound();
         Color full = Get<Image>("FlameSlider/Fill").color;
         Do("wait 10");
         Assert.InRange(Get<Slider>("FlameSlider").value, 0.94f, 0.97f);
@@ -149,7 +131,7 @@ public class JobTests : SceneTest
     [Fact]
     public void GreyWindWarnsThenGustsAndPushesTheUnshelteredPlayer()
     {
-        Play();
+        StartRound();
         WaitUntil(() => Wind.IsWarning, 19.5f);
         Assert.InRange(Manager.ElapsedTime, 10.9f, 19.1f);
         Assert.Contains("ВЕТЕР ПОДНИМАЕТСЯ " + Wind.DirectionArrow, Warning);
@@ -160,7 +142,8 @@ public class JobTests : SceneTest
         float gustStart = Manager.ElapsedTime;
         Vector2 start = At;
         Do("wait 0.25");
-        Assert.True(Vector2.Dot(At - start, Wind.WindDirection) > 0.5f);
+        Vector2 push = At - start;
+        Assert.True(push.x * Wind.WindDirection.x + push.y * Wind.WindDirection.y > 0.5f);
         WaitUntil(() => !Wind.IsWindActive, 3.2f);
         Assert.InRange(Manager.ElapsedTime - gustStart, 1.7f, 3.1f);
         Assert.DoesNotContain("ПОРЫВ", Warning);
@@ -171,7 +154,7 @@ public class JobTests : SceneTest
     [Fact]
     public void CoverZoneStopsTheGustPushAndItsBurning()
     {
-        Play();
+        StartRound();
         Do("hold w", "wait 0.5", "release", "hold d", "wait 0.5", "release");
         Assert.True(Player.IsInCover);
         WaitUntil(() => Wind.IsWindActive, 22f);
@@ -185,7 +168,7 @@ public class JobTests : SceneTest
     [Fact]
     public void BeaconLightsOnceARoundGivesFuelAndShelters()
     {
-        Play();
+        StartRound();
         ClearPickups();
         Do("hold w d", "wait 0.85", "release", "hold d");
         WaitUntil(() => Shown("Beacon1/Lit"), 1f);
@@ -207,7 +190,7 @@ public class JobTests : SceneTest
     [Fact]
     public void FuelPickupAddsFuelFlashesAndHidesUntilItReturns()
     {
-        Play();
+        StartRound();
         // Pickups lie at random; each is brought to the player.
         Teleport("FuelPickup3", At.x, At.y);
         Do("wait 0.1");
@@ -232,7 +215,7 @@ public class JobTests : SceneTest
     [Fact]
     public void LivingSparksAreAnnouncedAppearNearThePlayerGiveFuelOrFadeAway()
     {
-        Play();
+        StartRound();
         Do("hold space");
         WaitUntil(() => Warning.Contains("ВПЕРЕДИ: ЖИВЫЕ ИСКРЫ"), 35f);
         Assert.InRange(Manager.ElapsedTime, 22.9f, 33.1f);
@@ -263,7 +246,7 @@ public class JobTests : SceneTest
     [InlineData("s", 7.85f, 8)]
     public void RouteChoiceAtTheForkLeadsToALaneWhoseExitGivesFuel(string key, float exitX, int reward)
     {
-        Play();
+        StartRound();
         ClearPickups();
         // The walk starts after the first living sparks are gone (35 + 12 s at most) and before the next (60 s).
         Do("hold space", "wait 47.5", "hold d");
@@ -292,7 +275,7 @@ public class JobTests : SceneTest
     {
         var hazard = Get<PulseHazard>("PulseHazard1");
         var sprite = Get<SpriteRenderer>("PulseHazard1");
-        Play();
+        StartRound();
         ClearPickups();
         var colours = new System.Collections.Generic.HashSet<Color>();
         for (int i = 0; i < 36; i++)
@@ -317,7 +300,7 @@ public class JobTests : SceneTest
     [Fact]
     public void MemoryFragmentsShowAToastCountInTheJournalAndStayFound()
     {
-        Play();
+        StartRound();
         ClearPickups();
         Do("hold s", "wait 0.6", "release", "hold a", "wait 0.2", "release", "wait 0.4");
         Assert.Equal(1f, Get<CanvasGroup>("Memory/Toast").alpha);
@@ -339,7 +322,7 @@ public class JobTests : SceneTest
         Do("click JournalCloseButton");
         Assert.False(Shown("Memory/Journal"));
         Restart();
-        Play();
+        StartRound();
         Do("hold s", "wait 0.6", "release", "hold a", "wait 0.2", "release", "wait 0.4");
         Assert.Equal("✦ ПАМЯТЬ  2/3", Label("MemoryProgress"));
         Assert.Equal(0f, Get<CanvasGroup>("Memory/Toast").alpha);
@@ -349,7 +332,7 @@ public class JobTests : SceneTest
     [Fact]
     public void EscapePausesTheRoundAndThePauseMenuResumesRestartsOrLeaves()
     {
-        Play();
+        StartRound();
         Do("hold d", "wait 1", "release", "press escape");
         Assert.Equal((GameManager.GameState.Paused, 0f), (Manager.State, Time.timeScale));
         Assert.True(Shown("PausePanel"));
@@ -406,7 +389,7 @@ public class JobTests : SceneTest
     {
         AudioSource music = Get<AudioSource>("AudioManager");
         Assert.True(music.isPlaying && music.loop && !music.mute);
-        Assert.Equal(32f, music.clip.length, 2);
+        Assert.Equal(32f, music.clip.samples / (float)music.clip.frequency, 2);
         Func<AudioClip, bool> audible = clip =>
         {
             var samples = new float[clip.samples];
@@ -436,7 +419,7 @@ public class JobTests : SceneTest
     [Fact]
     public void ShelteredFlameSurvivingTheTimerWinsAndPlaysTheChosenEnding()
     {
-        Play();
+        StartRound();
         Do("hold space", "wait 179");
         Assert.Equal(GameManager.GameState.Playing, Manager.State);
         WaitUntil(() => Manager.State == GameManager.GameState.Won, 1f);
@@ -476,7 +459,7 @@ public class JobTests : SceneTest
     [Fact]
     public void EmptyFlameLosesWithAPreludeThenTheResultRetryAndMenu()
     {
-        Play();
+        StartRound();
         BurnOutOnTheHazards();
         Assert.True(Shown("Endings/Sequence") && !Shown("HUD/Result"));
         WaitUntil(() => Label("Copy/Title") == "ИСКРА ПОД ПЕПЛОМ", 5f);
@@ -501,7 +484,7 @@ public class JobTests : SceneTest
         Transform flame = Object("Player/Flame").transform;
         var sprite = Get<SpriteRenderer>("Player/Flame");
         var light = Get<Light2D>("Player/Flame");
-        Play();
+        StartRound();
         Do("hold space");
         WaitUntil(() => Wind.IsWarning, 19.5f);
         Assert.True(light.intensity > 0.5f, "light " + light.intensity);

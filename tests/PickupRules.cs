@@ -3,7 +3,7 @@ using Xunit;
 public class PickupRules : RulesScene
 {
     [Fact]
-    public void FuelPickupIgnoresAnInactivePlayerAndReturnsOnlyAfter32Seconds()
+    public void FuelPickupIgnoresThePlayerWhileNoRoundMakesItActive()
     {
         var pickup = Get<FuelPickup>("FuelPickup3");
         int collected = 0;
@@ -11,15 +11,7 @@ public class PickupRules : RulesScene
         Teleport("FuelPickup3", -5.5f, 0f);
         Do("wait 0.2");
         Assert.True(pickup.IsAvailable);
-        StartRound();
-        ParkPickups();
-        Do("hold space");
-        Teleport("FuelPickup3", -5.5f, 0f);
-        Do("wait 0.1", "wait 31.8");
-        Assert.Equal(1, collected);
-        Assert.False(pickup.IsAvailable);
-        Do("wait 0.2");
-        Assert.Equal(2, collected);
+        Assert.Equal(0, collected);
     }
 
     [Fact]

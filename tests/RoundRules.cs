@@ -6,14 +6,7 @@ using Xunit;
 // Shared by the rule tests: the scene's scripts and a few host-like steps.
 public abstract class RulesScene : SceneTest
 {
-    protected static GameManager Manager => Get<GameManager>("GameManager");
-    protected static FlameMeter Meter => Get<FlameMeter>("FlameMeter");
-    protected static WindController Wind => Get<WindController>("WindController");
-    protected static PlayerController Player => Get<PlayerController>("Player");
     protected static LivingSparksPickup Sparks => UnityEngine.Object.FindFirstObjectByType<LivingSparksPickup>();
-    protected static AudioSource Effects => Field<AudioSource>(Get<AudioManager>("AudioManager"), "effectsSource");
-
-    protected static void StartRound() => Do("click PlayButton", "wait 1");
 
     // Pickups are placed at random each round; parked out of reach so that none is touched by chance.
     protected static void ParkPickups()
@@ -22,20 +15,6 @@ public abstract class RulesScene : SceneTest
         {
             Teleport("FuelPickup" + i, 20f + 3f * i, 20f);
         }
-    }
-
-    // Frame by frame, as "wait" runs them, until done; returns the seconds waited.
-    protected static float WaitUntil(Func<bool> done, float limit)
-    {
-        float waited = 0f;
-        while (!done())
-        {
-            Assert.True(waited < limit, "not reached within " + limit + " s");
-            Engine.Frame();
-            waited += Engine.FrameSeconds;
-        }
-
-        return waited;
     }
 }
 

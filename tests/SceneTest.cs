@@ -25,6 +25,12 @@ public abstract class SceneTest : IDisposable
 
     protected string PrefsPath { get; }
 
+    protected static GameManager Manager => Get<GameManager>("GameManager");
+    protected static FlameMeter Meter => Get<FlameMeter>("FlameMeter");
+    protected static WindController Wind => Get<WindController>("WindController");
+    protected static PlayerController Player => Get<PlayerController>("Player");
+    protected static AudioSource Effects => Field<AudioSource>(Get<AudioManager>("AudioManager"), "effectsSource");
+
     protected void Restart()
     {
         Engine.Reset();
@@ -38,6 +44,23 @@ public abstract class SceneTest : IDisposable
         {
             Assert.True(Program.Run(line), line);
         }
+    }
+
+    // Clicks Play and waits out the start flash (0.72 s).
+    protected static void StartRound() => Do("click PlayButton", "wait 1");
+
+    // Frame by frame, as "wait" runs them, until done; returns the seconds waited.
+    protected static float WaitUntil(Func<bool> done, float limit)
+    {
+        float waited = 0f;
+        while (!done())
+        {
+            Assert.True(waited < limit, "not reached within " + limit + " s");
+            Engine.Frame();
+            waited += Engine.FrameSeconds;
+        }
+
+        return waited;
     }
 
     protected static string Show()
