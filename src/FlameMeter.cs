@@ -97,11 +97,7 @@ public sealed class FlameMeter : MonoBehaviour
     public void RegisterSuccessfulFuelPickup()
     {
         successfulRefuels++;
-        int stage = Mathf.Min(successfulRefuels / refuelsPerStage, (int)GrowthStage.LastFlame);
-        if (stage > (int)CurrentGrowthStage)
-        {
-            CurrentGrowthStage = (GrowthStage)stage;
-        }
+        CurrentGrowthStage = (GrowthStage)Mathf.Min(successfulRefuels / refuelsPerStage, (int)GrowthStage.LastFlame);
     }
 
     private void SetCurrent(float value)
