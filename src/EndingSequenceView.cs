@@ -38,6 +38,7 @@ public sealed class EndingSequenceView : MonoBehaviour
     private Color coreHomeColor;
     private Color emberGlowHomeColor;
     private Color emberHomeColor;
+    private Color signalWaveHomeColor;
     private Vector2[] distantBeaconHomePositions;
     private Vector3[] distantBeaconHomeScales;
     private Color[] distantBeaconHomeColors;
@@ -187,6 +188,8 @@ public sealed class EndingSequenceView : MonoBehaviour
 
         if (signalWaveImage != null)
         {
+            // The defeat prelude tints the ring grey; a later ending plays it in its own colour.
+            signalWaveImage.color = signalWaveHomeColor;
             SetAlpha(signalWaveImage, 0f);
         }
 
@@ -891,6 +894,7 @@ public sealed class EndingSequenceView : MonoBehaviour
         atmosphereHomeColor = atmosphere != null ? atmosphere.color : new Color(0.005f, 0.012f, 0.026f, 0.94f);
         coreHomeColor = beaconCore != null ? beaconCore.color : Color.white;
         emberGlowHomeColor = emberGlow != null ? emberGlow.color : Color.white;
+        signalWaveHomeColor = signalWaveImage != null ? signalWaveImage.color : Color.white;
         windHomeVolume = windAudio != null ? windAudio.volume : 0f;
         fireHomeVolume = fireAudio != null ? fireAudio.volume : 0f;
 

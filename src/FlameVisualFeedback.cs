@@ -823,6 +823,15 @@ public sealed class FlameVisualFeedback : MonoBehaviour
         RestoreBaseVisuals();
     }
 
+    private void OnDestroy()
+    {
+        // The streaks hang under the camera, which outlives the flame, so they go with the flame.
+        if (windStreakParticles != null)
+        {
+            Destroy(windStreakParticles.gameObject);
+        }
+    }
+
     private void RestoreBaseVisuals()
     {
         if (flameRenderer != null)

@@ -225,7 +225,11 @@ public sealed class MenuButtonFireAnimation : MonoBehaviour, IPointerEnterHandle
     private void UpdateClickFlash(float deltaTime)
     {
         if (flashImage == null)
+        {
+            // UpdateGlow reads the flash timer too, so it runs down even without a flash image.
+            _flashRemaining = Mathf.Max(0f, _flashRemaining - deltaTime);
             return;
+        }
 
         if (_flashRemaining <= 0f)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
@@ -64,6 +65,10 @@ public class JobTests : SceneTest
         Assert.True(Get<RectTransform>("PlayButton").anchoredPosition.y > 80.5f);
         Assert.True(Alpha("PlayButton/Glow") > 0.1f && Alpha("PlayButton/Flash") > 0.1f);
         Assert.Contains(new[] { 1, 2, 3 }, i => Alpha("PlayButton/Spark" + i) > 0.1f);
+        // A button with a glow and no flash image: once the click's flash is over and the pointer has left, the glow fades.
+        typeof(MenuButtonFireAnimation).GetField("flashImage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Get<MenuButtonFireAnimation>("PlayButton"), null);
+        Do("click", "wait 0.45");
+        Assert.True(Alpha("PlayButton/Glow") < 0.2f);
     }
 
     [Fact]
