@@ -154,7 +154,7 @@ public sealed class AudioManager : MonoBehaviour
             float sub = Mathf.Sin(2f * Mathf.PI * root * t) * 0.8f;
             // Eight arpeggio notes per 8 s bar, one per second; arp values index the chord's four
             // voices, so they must stay in 0..3.
-            int eighth = Mathf.Min(7, (int)(localBar / 1f));
+            int eighth = Mathf.Min(7, (int)localBar);
             float pulse = localBar - eighth;
             // The linear term reaches zero at 0.96 s, so each arpeggio note is silent before the
             // next one starts on the next whole second.

@@ -170,12 +170,11 @@ public sealed class PrologueController : MonoBehaviour
 
     private void UpdateTimeline()
     {
-        SetGroupAlpha(worldGroup, SmoothRange(_elapsed, 1.6f, 2.7f) * 1f);
-        SetGroupAlpha(flameGroup, SmoothRange(_elapsed, 7.1f, 1.5f) * 1f);
-        SetGroupAlpha(beaconGroup, SmoothRange(_elapsed, 12.2f, 1.8f) * 1f);
+        SetGroupAlpha(worldGroup, SmoothRange(_elapsed, 1.6f, 2.7f));
+        SetGroupAlpha(flameGroup, SmoothRange(_elapsed, 7.1f, 1.5f));
+        SetGroupAlpha(beaconGroup, SmoothRange(_elapsed, 12.2f, 1.8f));
 
-        float titleAlpha = FadeWindow(_elapsed, 3.25f, 7.35f, 0.55f);
-        SetGroupAlpha(titleGroup, titleAlpha * 1f);
+        SetGroupAlpha(titleGroup, FadeWindow(_elapsed, 3.25f, 7.35f, 0.55f));
 
         string activeStoryLine;
         float storyAlpha;
@@ -201,7 +200,7 @@ public sealed class PrologueController : MonoBehaviour
             if (storyText != null) storyText.text = activeStoryLine;
         }
 
-        SetGroupAlpha(storyGroup, storyAlpha * 1f);
+        SetGroupAlpha(storyGroup, storyAlpha);
         SetGroupAlpha(finalGroup, SmoothRange(_elapsed, 16.55f, 0.7f));
         SetTextAlpha(continueHint, SmoothRange(_elapsed, totalDuration - 2f, 0.55f));
 
