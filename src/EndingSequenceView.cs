@@ -44,7 +44,7 @@ public sealed class EndingSequenceView : MonoBehaviour
     private Color[] distantBeaconHomeColors;
     private float windHomeVolume;
     private float fireHomeVolume;
-    private bool referencesCached;
+    private bool homeValuesCached;
 
     private void Awake()
     {
@@ -407,14 +407,14 @@ public sealed class EndingSequenceView : MonoBehaviour
 
             // Every sixth particle, starting at index 0, is an orange ember; the rest are grey
             // ash.
-            Color homeColor = i % 6 == 0
+            Color particleColor = i % 6 == 0
                 ? new Color(1f, 0.42f, 0.14f, 1f)
                 : new Color(0.48f, 0.52f, 0.56f, 1f);
             // The flicker factor runs from 0.44 to 1.0, so at full progress alpha varies between
             // about 0.27 and 0.62.
-            float alpha = 0.72f + 0.28f * Mathf.Sin(elapsed * 3.4f + i * 1.9f);
-            homeColor.a = Mathf.Lerp(0.08f, 0.62f, progress) * alpha;
-            particle.color = homeColor;
+            float alphaFlicker = 0.72f + 0.28f * Mathf.Sin(elapsed * 3.4f + i * 1.9f);
+            particleColor.a = Mathf.Lerp(0.08f, 0.62f, progress) * alphaFlicker;
+            particle.color = particleColor;
         }
     }
 
@@ -881,7 +881,7 @@ public sealed class EndingSequenceView : MonoBehaviour
         // Home values are captured only once, on the first call, so they describe the scene as
         // laid out before any sequence ran. Every later reset restores that snapshot, even after
         // the ash drift has moved the distant beacons or a fade has zeroed a volume.
-        if (referencesCached)
+        if (homeValuesCached)
         {
             return;
         }
@@ -919,7 +919,7 @@ public sealed class EndingSequenceView : MonoBehaviour
             }
         }
 
-        referencesCached = true;
+        homeValuesCached = true;
     }
 
     private static void SetAlpha(Image image, float alpha)

@@ -225,7 +225,7 @@ public sealed class FlameVisualFeedback : MonoBehaviour
         // flickerAmount is never negative, so the expression never exceeds 1. The 0.38 lower bound
         // stops large flicker settings from collapsing the flame. For example, noise 0.5 with
         // amount 0.28 gives 0.86.
-        float scaleAlphaPulse = Mathf.Clamp(
+        float flickerPulse = Mathf.Clamp(
             1f - Mathf.Abs(flickerNoise) * flickerAmount,
             0.38f,
             1.08f);
@@ -268,7 +268,7 @@ public sealed class FlameVisualFeedback : MonoBehaviour
         // For example, high fuel (1.18) at LastFlame (1.22) targets 1.44 times the base scale
         // before flicker.
         Vector3 targetScale = baseFlameScale * (fuelScale * growthScale);
-        targetScale.x *= scaleAlphaPulse;
+        targetScale.x *= flickerPulse;
         targetScale.y *= GetGrowthHeightMultiplier(growthStage);
         // A height wobble of ±4% keyed to the same noise as the width pulse.
         targetScale.y *= Mathf.Lerp(0.96f, 1.04f, (flickerNoise + 1f) * 0.5f);
@@ -296,8 +296,8 @@ public sealed class FlameVisualFeedback : MonoBehaviour
         // unchanged.
         targetColor.a *= Mathf.Lerp(lowFuelMinimumAlpha, 1f, fuel);
         // Only red and green dim with the pulse; blue is left as is.
-        targetColor.r *= scaleAlphaPulse;
-        targetColor.g *= scaleAlphaPulse;
+        targetColor.r *= flickerPulse;
+        targetColor.g *= flickerPulse;
         targetColor = Color.Lerp(targetColor, pickupFlashColor, flash);
         flameRenderer.color = Color.Lerp(flameRenderer.color, targetColor, blend);
 
@@ -306,7 +306,7 @@ public sealed class FlameVisualFeedback : MonoBehaviour
             // Set directly, without smoothing. A pickup flash adds up to pickupLightBoost, which
             // is +45% by default.
             flameLight.intensity = baseLightIntensity *
-                scaleAlphaPulse *
+                flickerPulse *
                 (1f + flash * pickupLightBoost);
             Color targetLightColor = Color.Lerp(
                 baseLightColor,

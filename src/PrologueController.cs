@@ -125,14 +125,14 @@ public sealed class PrologueController : MonoBehaviour
     {
         Keyboard keyboard = Keyboard.current;
         Mouse mouse = Mouse.current;
-        bool nextInput = (keyboard != null && keyboard.spaceKey.wasPressedThisFrame) ||
-                         (mouse != null && mouse.leftButton.wasPressedThisFrame);
+        bool inputSystemPressed = (keyboard != null && keyboard.spaceKey.wasPressedThisFrame) ||
+                                  (mouse != null && mouse.leftButton.wasPressedThisFrame);
 
 #if ENABLE_LEGACY_INPUT_MANAGER
         bool legacyInput = Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.Space);
-        return nextInput || legacyInput;
+        return inputSystemPressed || legacyInput;
 #else
-        return nextInput;
+        return inputSystemPressed;
 #endif
     }
 
