@@ -13,7 +13,11 @@ public class WindRules : RulesScene
         var events = new List<string>();
         Wind.WarningStateChanged += on => events.Add("warning " + on);
         Wind.WindActiveStateChanged += on => events.Add("gust " + on);
-        Assert.InRange(WaitUntil(() => Wind.IsWarning, 20f), 10.2f, 18.3f);
+        // The 0.72 s start flash ends and starts the wind 43 frames into StartRound's 60, so 17 frames
+        // of its 11–19 s wait (15 ± 4) are spent. The warning comes on the frame that crosses the
+        // wait's end, up to a frame late, and a frame's slack either side covers the float sums.
+        float spent = 17 * Engine.FrameSeconds;
+        Assert.InRange(WaitUntil(() => Wind.IsWarning, 20f), 11f - spent - Engine.FrameSeconds, 19f - spent + 2 * Engine.FrameSeconds);
         float warning = WaitUntil(() => !Wind.IsWarning, 3f);
         Assert.True(Wind.IsWindActive);
         WaitUntil(() => !Wind.IsWindActive, 3.1f);
